@@ -1,0 +1,5 @@
+using Volo.Abp.Modularity;
+
+namespace IxvoLio.Abp.Identity;
+
+public class IxvoLioAbpIdentityDomainModule : AbpModule { }
