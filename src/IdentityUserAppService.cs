@@ -89,7 +89,7 @@ namespace IxvoLio.Abp.Identity
         [Authorize]
         public async Task<List<IdentitySampleUserDto>> SearchSimpleUserAsync(string filter)
         {
-            var users = await _userRepository.GetListAsync(filter);
+            var users = await _userRepository.GetListAsync(filter: filter);
             var dtos = new List<IdentitySampleUserDto>();
             foreach (var user in users)
             {
