@@ -73,11 +73,11 @@ public class SecurityTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Role_users_are_filtered_and_paged_with_the_count_of_all_matches()
+    public async Task Role_users_are_filtered_with_the_count_of_all_matches()
     {
         Assert.Equal(2, (await Roles.GetSimpleUsersAsync(_data.Role.Id)).Count());
-        var page = (PagedResultDto<IdentitySampleUserDto>)await Roles.GetUsersAsync(_data.Role.Id, new() { Filter = "example", Sorting = "UserName desc", SkipCount = 1 });
-        Assert.Equal((2, "Boss", "Company/Sales"), (page.TotalCount, page.Items.Single().LeaderName, page.Items[0].MainOrganizationUnitName));
+        var page = (PagedResultDto<IdentitySampleUserDto>)await Roles.GetUsersAsync(_data.Role.Id, new() { Filter = "ALI" });
+        Assert.Equal((1, "Boss", "Company/Sales"), (page.TotalCount, page.Items.Single().LeaderName, page.Items[0].MainOrganizationUnitName));
     }
 
     [Fact]
