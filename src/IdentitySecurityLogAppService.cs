@@ -30,6 +30,7 @@ public class IdentitySecurityLogAppService:IdentityAppServiceBase,IIdentitySecur
         return ObjectMapper.Map<IdentitySecurityLog,IdentitySecurityLogDto>(entities);
     }
 
+    [Authorize("AbpIdentity.Users")]
     public Task<PagedResultDto<IdentitySecurityLogDto>> GetListAsync(IdentitySecurityLogListDto input)
     {
         return GetPageListAsync(input);
