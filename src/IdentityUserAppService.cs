@@ -12,13 +12,13 @@ using Volo.Abp.Authorization.Permissions;
 
 namespace IxvoLio.Abp.Identity
 {
-    public class IdentityUserAppService : global::Volo.Abp.Identity.IdentityUserAppService, IIdentityUserAppService
+    public class IdentityUserAppService : Volo.Abp.Identity.IdentityUserAppService, IIdentityUserAppService
     {
-        private readonly global::Volo.Abp.Identity.IdentityUserStore _userStore;
+        private readonly IdentityUserStore _userStore;
         private readonly IOrganizationUnitRepository _unitRepository;
         private readonly IIdentityUserRepository _userRepository;
         public IdentityUserAppService(IdentityUserManager userManager,
-            global::Volo.Abp.Identity.IdentityUserStore userStore,
+            IdentityUserStore userStore,
             IOrganizationUnitRepository unitRepository,
             IIdentityUserRepository userRepository,
             IIdentityRoleRepository roleRepository,
@@ -31,7 +31,7 @@ namespace IxvoLio.Abp.Identity
         }
 
         [Authorize]
-        public async Task<IxvoLio.Abp.Identity.IdentitySampleUserDto> GetSimpleUserAsync(Guid id)
+        public async Task<IdentitySampleUserDto> GetSimpleUserAsync(Guid id)
         {
             var user = await _userRepository.FindAsync(id, includeDetails: false);
             return await MapperIdentitySampleUserAsync(user);
@@ -50,28 +50,28 @@ namespace IxvoLio.Abp.Identity
         }
 
         [Authorize]
-        public async Task<IxvoLio.Abp.Identity.IdentitySampleUserDto> GetSimpleUserByUserNameAsync(string userName)
+        public async Task<IdentitySampleUserDto> GetSimpleUserByUserNameAsync(string userName)
         {
             var user = await UserManager.FindByNameAsync(userName);
             return await MapperIdentitySampleUserAsync(user);
         }
 
         [Authorize]
-        public async Task<IxvoLio.Abp.Identity.IdentitySampleUserDto> GetSimpleUserByEmailAsync(string email)
+        public async Task<IdentitySampleUserDto> GetSimpleUserByEmailAsync(string email)
         {
             var user = await UserManager.FindByEmailAsync(email);
             return await MapperIdentitySampleUserAsync(user);
         }
 
         [Authorize]
-        public async Task<IxvoLio.Abp.Identity.IdentitySampleUserDto> GetSimpleUserByPhoneNumberAsync(string phoneNumber)
+        public async Task<IdentitySampleUserDto> GetSimpleUserByPhoneNumberAsync(string phoneNumber)
         {
             var user = await _userRepository.FindByPhoneNumberAsync(phoneNumber);
             return await MapperIdentitySampleUserAsync(user);
         }
 
         [Authorize]
-        public async Task<IxvoLio.Abp.Identity.IdentitySampleUserDto> GetSimpleUserAsync(string filter)
+        public async Task<IdentitySampleUserDto> GetSimpleUserAsync(string filter)
         {
             var isGuid = Guid.TryParse(filter, out var userId);
             if (isGuid)
@@ -108,7 +108,7 @@ namespace IxvoLio.Abp.Identity
             user.Name = name;
 
             await UserRepository.UpdateAsync(user, autoSave: true);
-            return ObjectMapper.Map<global::Volo.Abp.Identity.IdentityUser, IdentityUserDto>(user);
+            return ObjectMapper.Map<Volo.Abp.Identity.IdentityUser, IdentityUserDto>(user);
         }
 
         [Authorize("AbpIdentity.Users.Update")]
@@ -128,7 +128,7 @@ namespace IxvoLio.Abp.Identity
                 (await UserManager.UpdateAsync(user)).CheckErrors();
                 await CurrentUnitOfWork.SaveChangesAsync();
             }
-            return ObjectMapper.Map<global::Volo.Abp.Identity.IdentityUser, IdentityUserDto>(user);
+            return ObjectMapper.Map<Volo.Abp.Identity.IdentityUser, IdentityUserDto>(user);
         }
 
         [Authorize("AbpIdentity.Users.Update")]
@@ -140,7 +140,7 @@ namespace IxvoLio.Abp.Identity
             else user.ExtraProperties[input.Prop] = input.Data;
 
             await UserRepository.UpdateAsync(user, autoSave: true);
-            return ObjectMapper.Map<global::Volo.Abp.Identity.IdentityUser, IdentityUserDto>(user);
+            return ObjectMapper.Map<Volo.Abp.Identity.IdentityUser, IdentityUserDto>(user);
         }
 
         [Authorize("AbpIdentity.OrganizationUnits.ManageUsers")]
@@ -158,11 +158,11 @@ namespace IxvoLio.Abp.Identity
         /// </summary>
         /// <param name="user">用户对象</param>
         /// <returns>IdentitySampleUserDto对象实例</returns>
-        private async Task<IxvoLio.Abp.Identity.IdentitySampleUserDto> MapperIdentitySampleUserAsync(Volo.Abp.Identity.IdentityUser user)
+        private async Task<IdentitySampleUserDto> MapperIdentitySampleUserAsync(Volo.Abp.Identity.IdentityUser user)
         {
             if (user == null) return null;
 
-            var dto = ObjectMapper.Map<global::Volo.Abp.Identity.IdentityUser, IxvoLio.Abp.Identity.IdentitySampleUserDto>(user);
+            var dto = ObjectMapper.Map<Volo.Abp.Identity.IdentityUser, IdentitySampleUserDto>(user);
             dto.Leader = user.GetLeader();
             if (dto.Leader != null)
             {
