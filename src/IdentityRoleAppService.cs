@@ -87,10 +87,10 @@ public class IdentityRoleAppService:Volo.Abp.Identity.IdentityRoleAppService,IId
 
     public async Task<ListResultDto<IdentitySampleUserDto>> GetUsersAsync(Guid id, GetIdentityRoleUsersInput input)
     {
-        var pagedResultDto = await _roleRepository.GetUsersAsync(id,input.Sorting,input.MaxResultCount,input.SkipCount,input.Filter);
+        var users = await _roleRepository.GetUsersAsync(id,input.Sorting,input.MaxResultCount,input.SkipCount,input.Filter);
         var usersCount = await _roleRepository.GetUsersCountAsync(id, input.Filter);
         List<IdentitySampleUserDto> result = new List<IdentitySampleUserDto>();
-        foreach (var item in pagedResultDto)
+        foreach (var item in users)
         {
             var dto = ObjectMapper.Map<IdentityUser, IdentitySampleUserDto>(item);
             dto.Leader = item.GetLeader();

@@ -26,8 +26,8 @@ public class IdentitySecurityLogAppService:IdentityAppServiceBase,IIdentitySecur
 
     public async Task<IdentitySecurityLogDto> GetAsync(Guid id)
     {
-        var entities = await _repository.GetByUserIdAsync(id,userId: CurrentUser.GetId());        
-        return ObjectMapper.Map<IdentitySecurityLog,IdentitySecurityLogDto>(entities);
+        var entity = await _repository.GetByUserIdAsync(id,userId: CurrentUser.GetId());        
+        return ObjectMapper.Map<IdentitySecurityLog,IdentitySecurityLogDto>(entity);
     }
 
     [Authorize("AbpIdentity.Users")]
